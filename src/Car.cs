@@ -357,7 +357,7 @@ public class Car : MonoBehaviour {
             }
         }
 
-        if ((!CarIsPaused && RaceControl.I.State == RaceState.racing) || (tutorialCar && TutorialMain.I.Tut != TutorialState.none))
+        if ((!CarIsPaused && RaceControl.I.State == RaceState.racing) || (tutorialCar && TutorialMain.I.Tut != TutState.none))
         {
             CarIndex = walker.Anchor;
 
@@ -412,7 +412,7 @@ public class Car : MonoBehaviour {
                     case CarControlMode.screen:
                         innerVector = new Vector2(innerA.x - outerA.x, innerA.z - outerA.z).normalized;
                         break;
-                    case CarControlMode.clockwise:
+                    case CarControlMode.controller:
                         innerVector = RaceControl.I.TrackIsCounterClockwise ? Vector2.left : Vector2.right;
                         break;
                 }
@@ -767,7 +767,7 @@ public class Car : MonoBehaviour {
                 if (prevAnchor != walker.Anchor)
                 {
                     //On Control change
-                    if (RaceControl.I.State == RaceState.racing || (tutorialCar && TutorialMain.I.Tut != TutorialState.none))
+                    if (RaceControl.I.State == RaceState.racing || (tutorialCar && TutorialMain.I.Tut != TutState.none))
                     {
                         RefreshOnNewCurve();
 
@@ -814,7 +814,7 @@ public class Car : MonoBehaviour {
 
     float EvaluateSpeed(int GearToEnd, float localEvaluate, out float normalized)
     {
-        if ((RaceControl.I.State != RaceState.racing) && TutorialMain.I.Tut == TutorialState.none)
+        if ((RaceControl.I.State != RaceState.racing) && TutorialMain.I.Tut == TutState.none)
         {
             normalized = 0;
             return 0;

@@ -169,7 +169,7 @@ public class InputController : MonoBehaviour
         Joystick joy = ReInput.players.GetPlayer(playerIndex).controllers.Joysticks[0];
         joy.StopVibration();
 
-        if (purpose == RumblePurpose.Start)
+        if (purpose == RumblePurpose.GearUp)
         {
             joy.SetVibration(1, 1, 0.15f, 0.15f);
         }

@@ -1610,7 +1610,7 @@ public class MenuMain : MonoBehaviour
 
     public void OnControllerConnect(ControllerStatusChangedEventArgs args)
     {
-        if (RaceControl.I.State != RaceControlState.paused)
+        if (RaceControl.I.State != RaceState.paused)
         {
             return;
         }
@@ -1620,7 +1620,7 @@ public class MenuMain : MonoBehaviour
 
     public void OnControllerDisconnect(ControllerStatusChangedEventArgs args)
     {
-        if (RaceControl.I.State != RaceControlState.paused)
+        if (RaceControl.I.State != RaceState.paused)
         {
             return;
         }

@@ -10,6 +10,6 @@ public enum SplineWalkerLoopMode {
 }
 
 public enum SplineWalkerMoveMode {
-	world,
+	distance,
 	spline
 }

@@ -1,5 +1,6 @@
 /*
- * An enum of tutorial steps, declared in order from Countdown to Complete.
+ * An enum of tutorial steps, declared in order from Countdown to Complete, then none for outside
+ * the tutorial.
  */
 using UnityEngine;
 using UnityEngine.UI;
@@ -18,5 +19,6 @@ public enum TutState
     Steer,
     NoAccel,
     CornerLine,
-    Complete
+    Complete,
+    none
 }
