@@ -702,7 +702,7 @@ public class RaceControl : MonoBehaviour
         int finished = ListCars.Count(x => x.FinishedRace);
 
         bool allFinished = crashed + finished >= ListCars.Count - 1;
-        if (allFinished)
+        if (allFinished && !AllCarsFinish)
         {
             string evtName = "race finish";
             var eventDictionary = new Dictionary<string, object>()

@@ -1,5 +1,4 @@
 // Stand-in for the Steam user-stats API (not Valve's code): stats and achievements kept in memory, written from the calls SteamAchievementMain makes.
-using System;
 using System.Collections.Generic;
 
 namespace Steamworks
@@ -32,7 +31,7 @@ namespace Steamworks
         {
             if (achievements.Add(name))
             {
-                Console.WriteLine("[steam] achievement " + name);
+                UnityEngine.Debug.Log("[steam] achievement " + name);
             }
             return true;
         }
@@ -61,7 +60,7 @@ namespace Steamworks
 
             if (parts.Count > 0)
             {
-                Console.WriteLine("[steam] stored " + string.Join(", ", parts.ToArray()));
+                UnityEngine.Debug.Log("[steam] stored " + string.Join(", ", parts.ToArray()));
             }
             return true;
         }

@@ -47,7 +47,8 @@ namespace UnityEngine
 
         public static void LogException(Exception e)
         {
-            Sink("Exception: " + e);
+            string[] lines = e.ToString().Split('\n');
+            Sink("Exception: " + string.Join("\n", lines, 0, Math.Min(lines.Length, 3)));
         }
     }
 
@@ -332,9 +333,13 @@ namespace UnityEngine
 
         public int positionCount { get { return numPositions; } set { numPositions = value; } }
 
+        /// <summary>An index past the positions is passed over, as Unity does after logging it.</summary>
         public void SetPosition(int index, Vector3 position)
         {
-            positions[index] = position;
+            if (index >= 0 && index < positions.Length)
+            {
+                positions[index] = position;
+            }
         }
 
         public Vector3 GetPosition(int index)
