@@ -99,6 +99,7 @@ public class BezierSpline : MonoBehaviour {
         }
 
         SplineLength = distance;
+        BuildLengthSums();
     }
 
     
@@ -421,10 +422,12 @@ public class BezierSpline : MonoBehaviour {
             points.RemoveAt(anchorPoint);
             points.RemoveAt(anchorPoint);
             points.RemoveAt(anchorPoint);
+            modes.RemoveAt(0);
             if (loop) {
                 points.RemoveAt(LastIndex);
                 points.RemoveAt(LastIndex);
                 points.RemoveAt(LastIndex);
+                modes.RemoveAt(modes.Count - 1);
                 AddCurve();
                 EnforceLoop();
             }
@@ -432,10 +435,12 @@ public class BezierSpline : MonoBehaviour {
             points.RemoveAt(LastIndex);
             points.RemoveAt(LastIndex);
             points.RemoveAt(LastIndex);
+            modes.RemoveAt(modes.Count - 1);
             if (loop) {
                 points.RemoveAt(0);
                 points.RemoveAt(0);
                 points.RemoveAt(0);
+                modes.RemoveAt(0);
                 AddCurve();
                 EnforceLoop();
             }
@@ -444,6 +449,7 @@ public class BezierSpline : MonoBehaviour {
             points.RemoveAt(anchorPoint - 1);
             points.RemoveAt(anchorPoint - 1);
             points.RemoveAt(anchorPoint - 1);
+            modes.RemoveAt(anchorPoint / 3);
         }
 
         
@@ -481,7 +487,7 @@ public class BezierSpline : MonoBehaviour {
             }
 
             float distance = 0;
-            for(int i = startIndex; i <=endIndex; i = i + 4) {
+            for(int i = startIndex; i < endIndex; i = i + 3) {
                 distance += Bezier.DistanceOfCurve(points[i], points[i+1], points[i+2], points[i+3]);
             }
 
@@ -497,11 +503,11 @@ public class BezierSpline : MonoBehaviour {
                 return 0;
             }
 
-            for (int i = startIndex; i <= LastIndex; i = i + 4) {
+            for (int i = startIndex; i < LastIndex; i = i + 3) {
                 distance += Bezier.DistanceOfCurve(points[i], points[i + 1], points[i + 2], points[i + 3]);
             }
 
-            for (int i = 0; i <= endIndex; i = i + 4) {
+            for (int i = 0; i < endIndex; i = i + 3) {
                 distance += Bezier.DistanceOfCurve(points[i], points[i + 1], points[i + 2], points[i + 3]);
             }
 
@@ -570,7 +576,7 @@ public class BezierSpline : MonoBehaviour {
         for(int i = startIndex; i < endIndex; ++i) {
             float distance = Vector3.Distance(GetPoint((float)i / (float)Resolution), GetPoint((float)(i + 1) / (float)Resolution));
             sum += distance;
-            lengthSums[i] = sum;
+            lengthSums[i + 1] = sum;
         }
     }
 
@@ -693,5 +699,6 @@ public class BezierSpline : MonoBehaviour {
 
     public void ReverseIndexOrder() {
         points.Reverse();
+        modes.Reverse();
     }
 }
