@@ -530,7 +530,7 @@ namespace Example
             label.gameObject.AddComponent<Button>().onClick.AddListener(onClick);
             SelectedUI selected = label.gameObject.AddComponent<SelectedUI>();
             selected.highlight = Picture(name + " highlight", label.transform, Color.white);
-            selected.highlight.gameObject.AddComponent<Animator>();
+            selected.capAnimator = selected.highlight.gameObject.AddComponent<Animator>();
             selected.AnimationToPlay = "select";
             return label;
         }
