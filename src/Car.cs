@@ -658,6 +658,7 @@ public class Car : MonoBehaviour {
                     {
                         isDrafting = true;
                         draftingEffect.SetActive(true);
+                        break;
                     }
                     else
                     {
