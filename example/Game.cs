@@ -166,6 +166,10 @@ namespace Example
             }
             GameObject selected = EventSystem.current ? EventSystem.current.currentSelectedGameObject : null;
             output.WriteLine("  selected: " + (selected ? selected.name : "none"));
+            if (RaceControl.I.Rain)
+            {
+                output.WriteLine(string.Format(CultureInfo.InvariantCulture, "  weather {0}: rain {1}, colour blend {2:0.00}", RaceControl.I.Weather, RaceControl.I.Rain.activeSelf ? "on" : "off", RaceControl.I.RaceCamera.GetComponent<AmplifyColorEffect>().BlendAmount));
+            }
             foreach (Car car in Object.FindObjectsOfType<Car>().Where(c => c.isInitialized))
             {
                 output.WriteLine("  " + Describe(car));
@@ -183,6 +187,7 @@ namespace Example
             if (car.FinishedRace) flags.Add("finished");
             if (car.draftingEffect.activeSelf) flags.Add("drafting");
             if (car.hornObject.activeSelf) flags.Add("horn");
+            if (car.rainSpray.isPlaying || car.lightRainSpray.isPlaying) flags.Add(car.rainSpray.isPlaying ? "spray" : "light-spray");
             string rumble = car.ControllerIndex >= 0 && car.ControllerIndex < 4 ? " vibration " + ReInput.GetJoystick(car.ControllerIndex).Vibration.ToString("0.00", CultureInfo.InvariantCulture) : string.Empty;
             return string.Format(CultureInfo.InvariantCulture, "car {0} player {1}: gear {2} speed {3:0.0} laps {4} at {5:0.0}/{6:0.0} anchor {7} line {8:0.00}{9}{10}",
                 car.PlayerNumber, car.ControllerIndex, car.Gear + 1, car.walker.Speed, car.LapsCompleted, car.walker.Position,
