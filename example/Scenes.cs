@@ -182,7 +182,7 @@ namespace Example
             race.WhiteFlash = Picture("WhiteFlash", canvas, Color.white).rectTransform;
             race.WhiteFlash.gameObject.SetActive(false);
             race.CrashMask = Picture("CrashMask", canvas, Color.black);
-            race.Rain = Go("Rain", root);
+            race.Rain = Inactive(Go("Rain", root));
             race.Rain.AddComponent<Billboard>();
 
             BuildPauseMenu(root);
@@ -310,6 +310,7 @@ namespace Example
             }
             pause.RacesLeft = Label("RacesLeft", pause.SeasonTiming, string.Empty);
             pause.LaurelWreath = Picture("LaurelWreath", pause.SeasonTiming, Color.yellow);
+            pause.LaurelWreath.enabled = false;
             Text cont = Item("Continue", t, "Continue", pause.Continue);
             Text restart = Item("Restart", t, "Restart", pause.Restart);
             Text menu = Item("Menu", t, "Menu", pause.Menu);
