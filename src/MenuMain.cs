@@ -256,6 +256,7 @@ public class MenuMain : MonoBehaviour
             {
                 StopCountdown();
                 LoadInfoToData();
+                SetWeather();
                 TutorialSuggest.SetActive(false);
 
                 RaceControl.I.SetCameraToRace(RaceControl.I.MenuCameraTransitionDuration, 0, true);

@@ -1344,7 +1344,7 @@ public class RaceControl : MonoBehaviour
                 }
                 else
                 {
-                    int ranNum = UnityEngine.Random.Range(0, 5);
+                    int ranNum = UnityEngine.Random.Range(0, 4);
                     ranNum = Mathf.Max(0, ranNum - 1);
                     Weather = (WeatherState)ranNum;
 
