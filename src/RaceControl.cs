@@ -1099,7 +1099,7 @@ public class RaceControl : MonoBehaviour
     {
         foreach (Car g in ListCars)
         {
-            InputController.I.StopRumble(g.PlayerNumber - 1, g.NetCar);
+            InputController.I.StopRumble(g.ControllerIndex, g.NetCar);
         }
 
         if (RaceOver)
