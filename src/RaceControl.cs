@@ -1040,6 +1040,7 @@ public class RaceControl : MonoBehaviour
             car.walker.PacketDelay = 0f;
             InputController.I.StopRumble(car.ControllerIndex, car.NetCar);
             car.HasCrashed = false;
+            car.isInitialized = true;
             car.walker.enabled = true;
             car.hasSpun = false;
 
