@@ -347,7 +347,7 @@ namespace Example
 
             GameObject legend = Go("MenuLegend", m, Vector3.zero, true);
             menu.MenuLegend = legend;
-            menu.LegendAccept = Label("LegendAccept", legend.transform, "Join / Ready");
+            menu.LegendAccept = Label("LegendAccept", m, "Join / Ready");
             menu.LegendAccept.gameObject.AddComponent<Animator>();
 
             GameObject items = Go("MenuItems", m, Vector3.zero, true);
