@@ -1291,6 +1291,12 @@ public class RaceControl : MonoBehaviour
 
     private void OnControllerDisconnect(ControllerStatusChangedEventArgs args)
     {
+        //still subscribed after its scene was unloaded
+        if (!this)
+        {
+            return;
+        }
+
         if (args.controllerId == playerThatPaused)
         {
             if (State == RaceState.paused)
