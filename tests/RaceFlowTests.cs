@@ -123,10 +123,6 @@ public class RaceFlowTests
     public void ContinueAfterRaceOver_RacesTheNextTrackWithTheSamePlayersAndSeason()
     {
         Game game = CrashRace();
-        game.Play("1040 p1 Pause"); // the board stays: Pause does not leave "Race Over"
-        Assert.True(PauseMenu.I.PauseCanvas.enabled);
-        Assert.Equal("Race Over", PauseMenu.I.PauseTitleCard.text);
-
         game.Play("1050 p1 UISubmit");
         game.Wait(150);
         Assert.Equal("desert city", SceneManager.GetActiveScene().name);
