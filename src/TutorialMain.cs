@@ -31,6 +31,8 @@ public class TutorialMain : MonoBehaviour
     void Awake()
     {
         instance = this;
+        collisionCar.walker = collisionCar.GetComponent<SplinePointMover>();
+        collisionCar.gameObject.SetActive(false);
     }
 
     void Start()
@@ -38,7 +40,6 @@ public class TutorialMain : MonoBehaviour
         InputController.I.Tutorial = true;
         InputController.I.DisableGearing = true;
         InputController.I.DisableSteering = true;
-        collisionCar.gameObject.SetActive(false);
         StartCoroutine(PrepareCar());
     }
 
@@ -150,6 +151,7 @@ public class TutorialMain : MonoBehaviour
         InputController.I.Tutorial = false;
         InputController.I.DisableGearing = false;
         InputController.I.DisableSteering = false;
+        InputController.I.StopAllRumble();
         SceneManager.LoadScene(MenuData.TutorialReturnScene);
     }
 
