@@ -12,7 +12,10 @@ public class TutorialMain : MonoBehaviour
     {
         get
         {
-            if (instance == null) { instance = new TutorialMain(); }
+            if (instance == null)
+            {
+                instance = new TutorialMain();
+            }
             return instance;
         }
     }
@@ -58,8 +61,9 @@ public class TutorialMain : MonoBehaviour
     {
         Tut = step;
         stepTimer = 0;
-        inCorner = false;
-        spunInCorner = false;
+        // a corner under way when the step starts does not count
+        inCorner = tutorialCar.walker.Anchor % 2 == 1;
+        spunInCorner = true;
         InputController.I.DisableGearing = step == TutState.Countdown;
         InputController.I.DisableSteering = step < TutState.Steer;
 
@@ -82,16 +86,16 @@ public class TutorialMain : MonoBehaviour
     {
         switch (step)
         {
-            case TutState.Countdown: return "Get ready.";
+            case TutState.Countdown: return "Press Dodge to honk when you are ready.";
             case TutState.CarStart: return "Press Gear Up to start the car.";
             case TutState.FirstGearUp: return "When the gear marker spins at high revs, press Gear Up to shift.";
-            case TutState.SpinOut: return "Take a corner one gear too high: the car spins. Press Gear Up to go on.";
-            case TutState.GearDown: return "In gear, press Gear Down to brake to the gear below.";
+            case TutState.SpinOut: return "Reach the tight corner in third gear: one gear too high spins the car.";
+            case TutState.GearDown: return "Restart with Gear Up, shift up, then press Gear Down to brake a gear.";
             case TutState.GearDownComplete: return "Braking...";
-            case TutState.BrakeLockStart: return "Press Gear Down again while braking to lock the brakes.";
-            case TutState.Collision: return "Start again and bump into the car ahead.";
-            case TutState.Steer: return "Move the stick to steer between the inner and outer line.";
-            case TutState.NoAccel: return "The car holds its speed while you steer. Let go of the stick.";
+            case TutState.BrakeLockStart: return "Shift up, press Gear Down, then Gear Down again while braking to lock the brakes.";
+            case TutState.Collision: return "Restart with Gear Up and bump into the car ahead.";
+            case TutState.Steer: return "Restart with Gear Up, then move the stick to steer between the inner and outer line.";
+            case TutState.NoAccel: return "The car does not accelerate while you steer: let go of the stick.";
             case TutState.CornerLine: return "Take a corner in a gear it allows.";
             case TutState.Complete: return "Tutorial complete!";
         }
@@ -104,9 +108,6 @@ public class TutorialMain : MonoBehaviour
 
         switch (Tut)
         {
-            case TutState.Countdown:
-                if (stepTimer > 1.5f) SetStep(TutState.CarStart);
-                break;
             case TutState.FirstGearUp:
                 if (tutorialCar.Gear > 0) SetStep(TutState.SpinOut);
                 break;
@@ -120,23 +121,22 @@ public class TutorialMain : MonoBehaviour
                 if (tutorialCar.isBrakingHard) SetStep(TutState.Collision);
                 break;
             case TutState.Steer:
-                if (!tutorialCar.isInputDeadZoned) SetStep(TutState.NoAccel);
+                if (!tutorialCar.isStopped && !tutorialCar.isInputDeadZoned) SetStep(TutState.NoAccel);
                 break;
             case TutState.NoAccel:
                 if (tutorialCar.isInputDeadZoned) SetStep(TutState.CornerLine);
                 break;
             case TutState.CornerLine:
-                // a corner counts once the car leaves it without having spun
+                // a corner counts once the car has driven through it without spinning
                 if (tutorialCar.walker.Anchor % 2 == 1)
                 {
+                    spunInCorner = (inCorner && spunInCorner) || tutorialCar.hasSpun;
                     inCorner = true;
-                    spunInCorner |= tutorialCar.hasSpun;
                 }
                 else if (inCorner)
                 {
-                    if (!spunInCorner && !tutorialCar.hasSpun) SetStep(TutState.Complete);
+                    if (!spunInCorner) SetStep(TutState.Complete);
                     inCorner = false;
-                    spunInCorner = false;
                 }
                 break;
             case TutState.Complete:
@@ -168,8 +168,7 @@ public class TutorialMain : MonoBehaviour
 
     public void CarHonk()
     {
-        // the horn repeats the current step's prompt
-        Prompt.text = StepPrompt(Tut);
+        if (Tut == TutState.Countdown) SetStep(TutState.CarStart);
     }
 
     public void CarCollision()
