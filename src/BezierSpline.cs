@@ -174,11 +174,11 @@ public class BezierSpline : MonoBehaviour {
     }
 
     /// <summary>
-    /// Returns the start t of the curve plus curveT divided by AnchorCount. With 7 points, curve 1
-    /// starts at 3 / 6 = 0.5, and curveT 0.5 adds 0.5 / 3, giving about 0.667.
+    /// Returns the start t of the curve plus curveT divided by CurveCount. With 7 points, curve 1
+    /// starts at 3 / 6 = 0.5, and curveT 0.5 adds 0.5 / 2, giving 0.75.
     /// </summary>
     public float CurveTtoSplineT(int curveIndex, float curveT) {
-        return GetTofAnchor(curveIndex) + (curveT / AnchorCount);
+        return GetTofAnchor(curveIndex) + (curveT / CurveCount);
     }
 
 	public Vector3 GetVelocity (float t) {
