@@ -158,8 +158,8 @@ public class ComponentTests
     public void Rain_FacesTheRaceCamera()
     {
         var game = Play.Start();
-        // heavy rain: item_conditions_m right twice
-        game.Play("10 p0 UISubmit\n20 p0 UIStart\n30 p0 -UIVertical\n40 p0 -UIVertical\n50 p0 UIHorizontal\n60 p0 UIHorizontal\n70 p0 UIStart");
+        // heavy rain: item_conditions_m right twice, then ready: the weather is set as the race starts
+        game.Play("10 p0 UISubmit\n20 p0 UIStart\n30 p0 -UIVertical\n40 p0 -UIVertical\n50 p0 UIHorizontal\n60 p0 UIHorizontal\n70 p0 UIStart\n80 p0 UISubmit\n340 screen");
         Transform rain = RaceControl.I.Rain.transform;
         Assert.True(rain.gameObject.activeInHierarchy);
         Transform camera = RaceControl.I.transform;
