@@ -13,8 +13,6 @@ namespace Rewired
 {
     public enum ControllerType
     {
-        Keyboard,
-        Mouse,
         Joystick
     }
 

@@ -21,11 +21,6 @@ namespace UnityEngine
 
         public virtual string name { get { return objectName; } set { objectName = value; } }
 
-        public int GetInstanceID()
-        {
-            return id;
-        }
-
         public override string ToString()
         {
             return name + " (" + GetType().Name + ")";
@@ -121,10 +116,6 @@ namespace UnityEngine
         public Transform transform { get; private set; }
         public string tag = "Untagged";
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name, params Type[] types)
         {
             this.name = name;
@@ -207,11 +198,6 @@ namespace UnityEngine
             return components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray();
         }
 
-        public T GetComponentInChildren<T>()
-        {
-            return GetComponentsInChildren<T>(false).FirstOrDefault();
-        }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             List<T> found = new List<T>();
@@ -257,26 +243,11 @@ namespace UnityEngine
             set { if (owner != null) { owner.name = value; } else { base.name = value; } }
         }
 
-        public string tag { get { return owner.tag; } set { owner.tag = value; } }
+        public string tag { get { return owner.tag; } }
 
         public T GetComponent<T>()
         {
             return owner == null ? default(T) : owner.GetComponent<T>();
-        }
-
-        public Component GetComponent(Type type)
-        {
-            return owner?.GetComponent(type);
-        }
-
-        public Component GetComponent(string type)
-        {
-            return owner?.GetComponent(type);
-        }
-
-        public T GetComponentInChildren<T>()
-        {
-            return owner.GetComponentInChildren<T>();
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
@@ -295,13 +266,10 @@ namespace UnityEngine
             get { return enabledValue; }
             set { enabledValue = value; }
         }
-
-        public bool isActiveAndEnabled { get { return enabledValue && gameObject != null && gameObject.activeInHierarchy; } }
     }
 
     public class Coroutine
     {
-        internal IEnumerator routine;
     }
 
     public class MonoBehaviour : Behaviour
@@ -314,24 +282,6 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine)
         {
             Engine.StopCoroutine(this, routine);
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null)
-            {
-                Engine.StopCoroutine(this, routine.routine);
-            }
-        }
-
-        public void StopAllCoroutines()
-        {
-            Engine.StopCoroutines(this);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
     }
 

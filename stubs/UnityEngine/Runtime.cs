@@ -20,11 +20,6 @@ namespace UnityEngine
             Sink(message?.ToString());
         }
 
-        public static void Log(object message, Object context)
-        {
-            Log(message);
-        }
-
         public static void LogWarning(object message)
         {
             Sink("Warning: " + message);
@@ -38,11 +33,6 @@ namespace UnityEngine
         public static void LogError(object message)
         {
             Sink("Error: " + message);
-        }
-
-        public static void LogError(object message, Object context)
-        {
-            LogError(message);
         }
 
         public static void LogException(Exception e)
@@ -81,10 +71,8 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None,
         Return,
         Escape,
-        Space,
         UpArrow,
         DownArrow,
         RightArrow,
@@ -96,14 +84,13 @@ namespace UnityEngine
 
     public static class Input
     {
-        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition;
 
         public static bool GetKey(KeyCode key)
         {
-            return held.Contains(key) || pressed.Contains(key);
+            return pressed.Contains(key);
         }
 
         public static bool GetKeyDown(KeyCode key)
@@ -115,19 +102,6 @@ namespace UnityEngine
         public static void PressKey(KeyCode key)
         {
             pressed.Add(key);
-        }
-
-        /// <summary>Host: the key is held (or released) from now on.</summary>
-        public static void HoldKey(KeyCode key, bool down)
-        {
-            if (down)
-            {
-                held.Add(key);
-            }
-            else
-            {
-                held.Remove(key);
-            }
         }
 
         /// <summary>Host: the frame is over, presses end.</summary>
@@ -187,14 +161,12 @@ namespace UnityEngine
     public enum DepthTextureMode
     {
         None = 0,
-        Depth = 1,
-        DepthNormals = 2
+        Depth = 1
     }
 
     public class Camera : Behaviour
     {
         public float orthographicSize = 5f;
-        public bool orthographic = true;
         public DepthTextureMode depthTextureMode;
 
         public static Camera main
@@ -222,7 +194,6 @@ namespace UnityEngine
     public class Material : Object
     {
         public Color color = Color.white;
-        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         readonly Dictionary<string, Vector4> vectors = new Dictionary<string, Vector4>();
 
         public Material()
@@ -233,18 +204,11 @@ namespace UnityEngine
         {
             color = source.color;
             name = source.name;
-            floats = new Dictionary<string, float>(source.floats);
             vectors = new Dictionary<string, Vector4>(source.vectors);
         }
 
         public void SetFloat(string property, float value)
         {
-            floats[property] = value;
-        }
-
-        public float GetFloat(string property)
-        {
-            return floats.TryGetValue(property, out float v) ? v : 0f;
         }
 
         public void SetVector(string property, Vector4 value)
@@ -273,8 +237,6 @@ namespace UnityEngine
 
         public bool enabled { get { return enabledValue; } set { enabledValue = value; } }
 
-        public Material sharedMaterial { get { return shared; } set { shared = value; instance = null; } }
-
         /// <summary>This renderer's own copy of its material, made on first use as Unity does.</summary>
         public Material material
         {
@@ -287,7 +249,6 @@ namespace UnityEngine
                 }
                 return instance;
             }
-            set { shared = value; instance = value; }
         }
     }
 
@@ -315,8 +276,6 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh;
-
-        public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
     }
 
     public class LineRenderer : Renderer
@@ -330,8 +289,6 @@ namespace UnityEngine
             get { return positions.Length; }
             set { Array.Resize(ref positions, value); }
         }
-
-        public int positionCount { get { return numPositions; } set { numPositions = value; } }
 
         /// <summary>An index past the positions is passed over, as Unity does after logging it.</summary>
         public void SetPosition(int index, Vector3 position)
@@ -356,7 +313,6 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        public bool isPaused { get; private set; }
         float startedAt;
         [SerializeField]
         Color startColorValue = Color.white;
@@ -367,19 +323,16 @@ namespace UnityEngine
         public void Play()
         {
             isPlaying = true;
-            isPaused = false;
             startedAt = Time.time;
         }
 
         public void Stop()
         {
             isPlaying = false;
-            isPaused = false;
         }
 
         public void Pause()
         {
-            isPaused = true;
         }
 
         public void Clear()
@@ -415,15 +368,9 @@ namespace UnityEngine
         }
     }
 
-    public class AudioClip : Object
-    {
-    }
-
     public class AudioSource : Behaviour
     {
-        public AudioClip clip;
         public float volume = 1f;
-        public bool loop;
 
         public bool isPlaying { get; private set; }
 
@@ -433,11 +380,6 @@ namespace UnityEngine
         }
 
         public void Stop()
-        {
-            isPlaying = false;
-        }
-
-        public void Pause()
         {
             isPlaying = false;
         }
@@ -472,10 +414,9 @@ namespace UnityEngine
     {
         [SerializeField]
         bool enabledValue = true;
-        public bool isTrigger;
         public Vector3 center;
 
-        public bool enabled { get { return enabledValue; } set { enabledValue = value; } }
+        public bool enabled { get { return enabledValue; } }
 
         internal virtual Vector3 HalfSize { get { return Vector3.zero; } }
 
@@ -516,7 +457,6 @@ namespace UnityEngine
     {
         public const int LINES = 1;
         public static readonly List<Vector3> Vertices = new List<Vector3>();
-        public static Color CurrentColor;
 
         public static void PushMatrix()
         {
@@ -532,7 +472,6 @@ namespace UnityEngine
 
         public static void Color(Color c)
         {
-            CurrentColor = c;
         }
 
         public static void Begin(int mode)

@@ -29,11 +29,6 @@ namespace UnityEngine
             set { SetParent(value, true); }
         }
 
-        public void SetParent(Transform newParent)
-        {
-            SetParent(newParent, true);
-        }
-
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             Vector3 pos = position;
@@ -52,8 +47,6 @@ namespace UnityEngine
         }
 
         public Transform root { get { return parentValue == null ? this : parentValue.root; } }
-
-        public int childCount { get { return children.Count; } }
 
         public Transform GetChild(int index)
         {
@@ -105,27 +98,11 @@ namespace UnityEngine
             set { localRotation = parentValue == null ? value : Quaternion.Inverse(parentValue.rotation) * value; }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
-        public Vector3 localEulerAngles
-        {
-            get { return localRotation.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 right { get { return rotation * Vector3.right; } }
 
         public Vector3 up { get { return rotation * Vector3.up; } }
 
-        public Vector3 forward
-        {
-            get { return rotation * Vector3.forward; }
-            set { rotation = Quaternion.LookRotation(value); }
-        }
+        public Vector3 forward { get { return rotation * Vector3.forward; } }
 
         public Vector3 TransformPoint(Vector3 point)
         {
@@ -138,11 +115,6 @@ namespace UnityEngine
             Vector3 local = parentValue == null ? point : parentValue.InverseTransformPoint(point);
             Vector3 p = Quaternion.Inverse(localRotation) * (local - localPosition);
             return new Vector3(p.x / localScale.x, p.y / localScale.y, p.z / localScale.z);
-        }
-
-        public Vector3 TransformDirection(Vector3 direction)
-        {
-            return rotation * direction;
         }
 
         public void LookAt(Vector3 worldPosition)
@@ -159,26 +131,11 @@ namespace UnityEngine
             }
         }
 
-        public void LookAt(Transform target)
-        {
-            LookAt(target.position);
-        }
-
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {
             Quaternion q = Quaternion.AngleAxis(angle, axis);
             position = point + q * (position - point);
             rotation = q * rotation;
-        }
-
-        public void Rotate(Vector3 eulers)
-        {
-            localRotation = localRotation * Quaternion.Euler(eulers);
-        }
-
-        public void Translate(Vector3 translation)
-        {
-            position += rotation * translation;
         }
     }
 
@@ -187,7 +144,5 @@ namespace UnityEngine
         public Vector2 anchoredPosition;
         public Vector2 anchorMin;
         public Vector2 anchorMax;
-        public Vector2 sizeDelta;
-        public Vector2 pivot = new Vector2(0.5f, 0.5f);
     }
 }

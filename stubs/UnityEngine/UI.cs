@@ -22,16 +22,6 @@ namespace UnityEngine.Events
             listeners.Add(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            listeners.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners.Clear();
-        }
-
         public void Invoke()
         {
             foreach (UnityAction call in listeners.ToList())
@@ -61,7 +51,6 @@ namespace UnityEngine.UI
     public class Image : Graphic
     {
         public Sprite sprite;
-        public float fillAmount = 1f;
     }
 
     public class Canvas : Behaviour
@@ -71,17 +60,12 @@ namespace UnityEngine.UI
     public class CanvasGroup : Component
     {
         public float alpha = 1f;
-        public bool interactable = true;
     }
 
     public struct Navigation
     {
         public enum Mode
         {
-            None,
-            Horizontal,
-            Vertical,
-            Automatic,
             Explicit
         }
 
@@ -95,7 +79,6 @@ namespace UnityEngine.UI
     public class Selectable : Behaviour
     {
         public Navigation navigation;
-        public bool interactable = true;
 
         public Selectable FindSelectableOnUp()
         {
@@ -160,27 +143,22 @@ namespace UnityEngine.EventSystems
 
     public interface ISubmitHandler : IEventSystemHandler
     {
-        void OnSubmit(BaseEventData eventData);
     }
 
     public interface ICancelHandler : IEventSystemHandler
     {
-        void OnCancel(BaseEventData eventData);
     }
 
     public interface IPointerClickHandler : IEventSystemHandler
     {
-        void OnPointerClick(PointerEventData eventData);
     }
 
     public interface IPointerEnterHandler : IEventSystemHandler
     {
-        void OnPointerEnter(PointerEventData eventData);
     }
 
     public interface IPointerExitHandler : IEventSystemHandler
     {
-        void OnPointerExit(PointerEventData eventData);
     }
 
     public class EventSystem : MonoBehaviour
@@ -201,7 +179,6 @@ namespace UnityEngine.EventSystems
                 }
                 return currentValue;
             }
-            set { currentValue = value; }
         }
 
         void Awake()
@@ -275,28 +252,14 @@ namespace UnityEngine.Audio
 
         public void TransitionTo(float timeToReach)
         {
-            if (audioMixer != null)
-            {
-                audioMixer.Snapshot = this;
-            }
         }
     }
 
     public class AudioMixer : Object
     {
-        readonly Dictionary<string, float> values = new Dictionary<string, float>();
-
-        public AudioMixerSnapshot Snapshot;
-
         public bool SetFloat(string name, float value)
         {
-            values[name] = value;
             return true;
-        }
-
-        public bool GetFloat(string name, out float value)
-        {
-            return values.TryGetValue(name, out value);
         }
     }
 }
