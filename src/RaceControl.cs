@@ -643,6 +643,7 @@ public class RaceControl : MonoBehaviour
                     ps.PlayerPoints += 1;
                 }
             }
+            BaseInfo.I.ListSeasonPlayers = BaseInfo.I.ListSeasonPlayers.OrderByDescending(x => x.PlayerPoints).ToList();
         }
 
 

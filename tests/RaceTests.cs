@@ -295,6 +295,14 @@ public class RaceTests
         Assert.Equal(new[] { "Pl. " + (other + 1), "Pl. " + (2 - other) }, Texts(PauseMenu.I.SeasonTexts));
         Assert.Equal(new[] { "2", "1" }, Texts(PauseMenu.I.SeasonPoints));
         Assert.True(PauseMenu.I.LaurelWreath.enabled);
+
+        // three players over two laps, 3-3 between Pl. 1 and Pl. 3 with Pl. 1 winning the last race: its tie-break point puts it first
+        game = Play.Start();
+        BaseInfo.I.NumLaps = 2;
+        game.Play(ThreePlayersReady + "530 p0 GearUp\n530 p2 GearUp\n560 p1 GearUp\n690 p2 GearUp\n3291 p0 UISubmit\n3560 p0 GearUp\n3560 p2 GearUp\n3720 p0 GearUp");
+        To(game, 6100);
+        Assert.Equal(new[] { "Pl. 1", "Pl. 3" }, Texts(PauseMenu.I.SeasonTexts));
+        Assert.Equal(new[] { "4", "3" }, Texts(PauseMenu.I.SeasonPoints));
     }
 
     [Fact]
