@@ -669,7 +669,7 @@ public class RaceControl : MonoBehaviour
                 if (ListCars[i].PlayerNumber - 1 == ps.PlayerNumber)
                 {
                     PauseMenu.I.SeasonColors[i].color = ps.PlayerColor;
-                    PauseMenu.I.SeasonTexts[i].text = "Pl. " + (i + 1).ToString();
+                    PauseMenu.I.SeasonTexts[i].text = "Pl. " + ListCars[i].PlayerNumber.ToString();
                     PauseMenu.I.SeasonPoints[i].text = ps.PlayerPoints.ToString();
                     PauseMenu.I.SeasonTexts[i].enabled = true;
                 }

@@ -60,6 +60,14 @@ public class RaceFlowTests
         game.Play("650 p1 Pause\n660 p1 Pause");
         Assert.Equal(RaceState.racing, RaceControl.I.State);
         Assert.False(PauseMenu.I.PauseCanvas.enabled);
+
+        // three players: each season row names the player whose colour it shows
+        game = Play.Start();
+        game.Play(ThreePlayersReady + "540 p0 GearUp\n540 p1 GearUp\n540 p2 GearUp\n700 p2 GearUp\n800 p0 Pause");
+        for (int i = 0; i < 3; i++)
+        {
+            Assert.Equal(PauseMenu.I.SeasonColors[i].color, RaceControl.I.ListCars.Single(c => "Pl. " + c.PlayerNumber == PauseMenu.I.SeasonTexts[i].text).PlayerColor);
+        }
     }
 
     [Fact]
