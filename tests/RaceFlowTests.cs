@@ -166,6 +166,11 @@ public class RaceFlowTests
         game.Play(Play.Green + " p0 GearUp");
         Assert.True(CarOf(0).rainSpray.isPlaying);
         Assert.False(CarOf(1).rainSpray.isPlaying);
+
+        // the race over pauses every car's spray
+        game.Play("531 p1 GearUp\n650 p0 GearUp\n650 p1 GearUp\n3200 screen");
+        Assert.Equal("Race Over", PauseMenu.I.PauseTitleCard.text);
+        Assert.All(RaceControl.I.ListCars, c => Assert.False(c.rainSpray.isPlaying));
     }
 
     [Fact]

@@ -333,6 +333,7 @@ namespace UnityEngine
 
         public void Pause()
         {
+            isPlaying = false;
         }
 
         public void Clear()
