@@ -37,6 +37,10 @@ namespace Example
         // Corner 3 allows only second gear (index 1), so a car in third spins and in top gear crashes.
         static readonly List<int> MaxGears = new List<int> { 3, 2, 3, 1, 3, 2, 3, 2, 3, 3 };
 
+        // The tutorial teaches spinning, not crashing: every corner allows at least third gear, so
+        // the most a car can overshoot is one gear (top gear spins at corner 3).
+        static readonly List<int> TutorialMaxGears = new List<int> { 3, 2, 3, 2, 3, 2, 3, 2, 3, 3 };
+
         static Transform prefabs;
 
         public static void BuildBase()
@@ -117,7 +121,7 @@ namespace Example
             GameObject root = new GameObject(level);
             root.SetActive(false);
             Go("EventSystem", root.transform).AddComponent<EventSystem>();
-            RaceControl race = BuildRace(root.transform, 4, out List<Car> cars);
+            RaceControl race = BuildRace(root.transform, 4, MaxGears, out List<Car> cars);
             BuildMenu(root.transform, race.gameObject.AddComponent<NetMain>());
             root.SetActive(true);
         }
@@ -127,7 +131,7 @@ namespace Example
             GameObject root = new GameObject("tutorial");
             root.SetActive(false);
             Go("EventSystem", root.transform).AddComponent<EventSystem>();
-            BuildRace(root.transform, 2, out List<Car> cars);
+            BuildRace(root.transform, 2, TutorialMaxGears, out List<Car> cars);
             TutorialMain tutorial = Go("Tutorial", root.transform).AddComponent<TutorialMain>();
             cars[0].tutorialCar = true;
             cars[0].PlayerColor = Color.red;
@@ -139,7 +143,7 @@ namespace Example
         }
 
         // Cameras, RaceControl, race UI, pause menu, track extents, markers and the cars.
-        static RaceControl BuildRace(Transform root, int carCount, out List<Car> cars)
+        static RaceControl BuildRace(Transform root, int carCount, List<int> maxGears, out List<Car> cars)
         {
             GameObject menuCamera = Go("MenuCamera", root);
             Camera menuCam = menuCamera.AddComponent<Camera>();
@@ -196,7 +200,7 @@ namespace Example
                 extents.innerExtents.Add(Go("inner " + i, extentsObject.transform, Anchors[i] + toCentre * TrackHalf).transform);
                 extents.outerExtents.Add(Go("outer " + i, extentsObject.transform, Anchors[i] - toCentre * TrackHalf).transform);
             }
-            extents.MaxGearPerSegment = new List<int>(MaxGears);
+            extents.MaxGearPerSegment = new List<int>(maxGears);
             for (int i = 0; i < 4; i++)
             {
                 extents.EntranceExitRelation.Add(AnimationCurve.Linear(0, 0, 1, 1));

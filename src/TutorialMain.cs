@@ -89,7 +89,7 @@ public class TutorialMain : MonoBehaviour
             case TutState.Countdown: return "Press Dodge to honk when you are ready.";
             case TutState.CarStart: return "Press Gear Up to start the car.";
             case TutState.FirstGearUp: return "When the gear marker spins at high revs, press Gear Up to shift.";
-            case TutState.SpinOut: return "Reach the tight corner in third gear: one gear too high spins the car.";
+            case TutState.SpinOut: return "Reach the tight corner in fourth gear: one gear too high spins the car.";
             case TutState.GearDown: return "Restart with Gear Up, shift up, then press Gear Down to brake a gear.";
             case TutState.GearDownComplete: return "Braking...";
             case TutState.BrakeLockStart: return "Shift up, press Gear Down, then Gear Down again while braking to lock the brakes.";

@@ -10,7 +10,7 @@ public class TutorialTests
         ("90 p2 Dodge", 90, TutState.CarStart), // Gear Up at 85 did nothing in Countdown
         ("100 p2 GearUp", 100, TutState.FirstGearUp),
         ("230 p2 GearUp", 230, TutState.SpinOut),
-        ("310 p2 GearUp", 400, TutState.GearDown),
+        ("310 p2 GearUp\n370 p2 GearUp", 400, TutState.GearDown), // fourth gear into corner 3 spins, never crashes
         ("460 p2 GearUp\n590 p2 GearUp\n640 p2 GearDown", 645, TutState.GearDownComplete),
         ("680 p2 GearUp", 680, TutState.BrakeLockStart),
         ("740 p2 GearDown\n745 p2 GearDown", 750, TutState.Collision),
@@ -47,6 +47,7 @@ public class TutorialTests
             if (step == TutState.GearDown)
             {
                 Assert.True(car.hasSpun);
+                Assert.Equal(0, RaceControl.I.NumCrashes);
             }
             else if (step == TutState.GearDownComplete)
             {
