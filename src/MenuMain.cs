@@ -1611,6 +1611,12 @@ public class MenuMain : MonoBehaviour
 
     public void OnControllerConnect(ControllerStatusChangedEventArgs args)
     {
+        //still subscribed after its scene was unloaded
+        if (!this)
+        {
+            return;
+        }
+
         if (RaceControl.I.State != RaceState.paused)
         {
             return;
@@ -1621,6 +1627,12 @@ public class MenuMain : MonoBehaviour
 
     public void OnControllerDisconnect(ControllerStatusChangedEventArgs args)
     {
+        //still subscribed after its scene was unloaded
+        if (!this)
+        {
+            return;
+        }
+
         if (RaceControl.I.State != RaceState.paused)
         {
             return;

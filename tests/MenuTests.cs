@@ -298,5 +298,13 @@ public class MenuTests
         Assert.Equal(string.Empty, Slot(1).Team.Name);
         Assert.False(Slot(0).Ready);
         Assert.True(Slot(0).Active);
+
+        // after a track change: the unloaded scene's menu ignores it, the new one drops the player
+        game = Play.Start();
+        game.Play("10 p0 UISubmit\n12 p1 UISubmit\n20 p0 UIStart\n40 p0 UISubmit\n45 p0 UIHorizontal\n50 p0 UISubmit\n"
+            + "60 p0 UISubmit\n62 p1 UISubmit\n600 p0 Pause\n610 disconnect 1");
+        Assert.Equal(RaceState.paused, RaceControl.I.State);
+        Assert.False(Slot(1).Active);
+        Assert.True(Slot(0).Active);
     }
 }
