@@ -659,8 +659,8 @@ public class MenuMain : MonoBehaviour
         PlayerReturnFromMenu();
         HideMenuItemsQuick();
 
-        //Set tutorial control index to the last player to have chosen a racetrack
-        MenuData.TutorialControllerIndex = ListPlayers[LastPlayerMenuIndex].rewiredIndex;
+        //Set tutorial control index to the last player to have chosen a racetrack, or the keyboard from the system menu
+        MenuData.TutorialControllerIndex = isSystemShowingMenu ? KeyboardIndex : ListPlayers[LastPlayerMenuIndex].rewiredIndex;
 
         //Set tutorial return scene as well, so we can return to it
         MenuData.TutorialReturnScene = MenuData.LoadedScene;

@@ -75,5 +75,13 @@ public class TutorialTests
         Assert.True(MenuMain.I.GameTitle.gameObject.activeSelf);
         Assert.Equal(0f, ReInput.GetJoystick(2).Vibration);
         Assert.DoesNotContain("Exception", log.ToString());
+
+        // chosen from the Escape menu with a pad player joined: the keyboard plays it
+        game = Play.Start(out log);
+        game.Play("10 p0 UISubmit\n20 key Escape\n25 key DownArrow\n30 key DownArrow\n35 key DownArrow\n40 key DownArrow\n50 key Return\n60 p4 Dodge");
+        Assert.Equal("tutorial", SceneManager.GetActiveScene().name);
+        Assert.Equal(4, TutorialMain.I.tutorialCar.ControllerIndex);
+        Assert.Equal(TutState.CarStart, TutorialMain.I.Tut);
+        Assert.DoesNotContain("Exception", log.ToString());
     }
 }
