@@ -1921,6 +1921,9 @@ public class MenuMain : MonoBehaviour
             ListPlayers[i].isControllingMenu = false;
         }
 
+        NumPlayers = ListPlayers.Count(x => x.Active && !x.isNetwork);
+        KeyboardPlayerActive = ListPlayers.Any(x => x.Active && x.isUsingKeyboard);
+
         UnreadyAllCars();
     }    
 

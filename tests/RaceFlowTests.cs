@@ -300,5 +300,13 @@ public class RaceFlowTests
         Assert.Equal("Grand Prix · Desert City", MenuMain.I.TrackName.GetComponent<UnityEngine.UI.Text>().text);
         Assert.Equal(new[] { 0, 1 }, MenuMain.I.ListPlayers.Where(p => p.Active).Select(p => p.rewiredIndex));
         Assert.Equal(team, MenuMain.I.ListPlayers[0].Team.Name);
+        Assert.Equal(2, MenuMain.I.NumPlayers);
+
+        // a kept keyboard player: Escape does not open the menu there
+        game = Play.Start();
+        game.Play("10 p4 UISubmit\n12 p0 UISubmit\n20 p0 UIStart\n40 p0 UISubmit\n45 p0 UIHorizontal\n50 p0 UISubmit\n60 key Escape");
+        Assert.Equal("desert city", SceneManager.GetActiveScene().name);
+        Assert.True(MenuMain.I.KeyboardPlayerActive);
+        Assert.Null(EventSystem.current.currentSelectedGameObject);
     }
 }
