@@ -1592,6 +1592,7 @@ public class MenuMain : MonoBehaviour
         ListPlayers[index].SteamID = 0;
         ListPlayers[index].NetIndex = -1;
         ListPlayers[index].isNetwork = false;
+        ListPlayers[index].ControlMode = CarControlMode.controller;
         ListPlayers[index].stickDisplayOrientation = Quaternion.identity;
 
         MenuLocal.I.PlayerSlots[index].DisplayCar.GetComponent<MeshFilter>().sharedMesh = UnlitCars[index].GetComponent<MeshFilter>().sharedMesh;

@@ -101,6 +101,11 @@ public class MenuTests
         game.Play("70 p3 UISubmit");
         Assert.Equal(3, Slot(0).rewiredIndex);
         Assert.Same(MenuMain.I.ListTeams[0], Slot(0).Team);
+
+        // a leaver in screen mode: the next player in the slot starts in controller mode
+        game.Play("80 p3 -UIVertical\n90 p3 -UIVertical\n100 p3 UICancel\n110 p2 UISubmit");
+        Assert.Equal(CarControlMode.controller, Slot(0).ControlMode);
+        Assert.False(slot.SteeringModeThumbstick.gameObject.activeSelf);
     }
 
     [Fact]
