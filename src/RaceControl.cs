@@ -1226,7 +1226,7 @@ public class RaceControl : MonoBehaviour
                         {
                             ShowPauseMenu(false);
                         }
-                        else if (State == RaceState.paused && !pausedThisFrame && !NetMain.I.IsOnline)
+                        else if (State == RaceState.paused && !pausedThisFrame && !NetMain.I.IsOnline && !RaceOver)
                         {
                             Unpause();
                         }
@@ -1248,7 +1248,7 @@ public class RaceControl : MonoBehaviour
                 {
                     ShowPauseMenu(false);
                 }
-                else if (State == RaceState.paused && !pausedThisFrame && !NetMain.I.IsOnline)
+                else if (State == RaceState.paused && !pausedThisFrame && !NetMain.I.IsOnline && !RaceOver)
                 {
                     Unpause();
                 }

@@ -142,6 +142,19 @@ public class RaceFlowTests
     }
 
     [Fact]
+    public void PauseAndEscapeOnRaceOver_LeaveTheBoardUpAndContinueGoesOn()
+    {
+        Game game = CrashRace();
+        game.Play("1040 p1 Pause\n1050 key Escape");
+        Assert.True(PauseMenu.I.PauseCanvas.enabled);
+        Assert.Equal("Race Over", PauseMenu.I.PauseTitleCard.text);
+        game.Play("1070 p1 UISubmit");
+        game.Wait(150);
+        Assert.Equal("desert city", SceneManager.GetActiveScene().name);
+        Assert.Equal("RACE", RaceControl.I.TitleCard.text);
+    }
+
+    [Fact]
     public void DisconnectInTheNextRace_PausesIt()
     {
         Game game = CrashRace();
