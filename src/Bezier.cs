@@ -46,14 +46,14 @@ public static class Bezier {
 	}
 
 	/// <summary>
-	/// Sums 99 chords between samples at t = (i - 1) / 100 and i / 100, which spans t from 0 to
-	/// 0.99.
+	/// Sums 100 chords between samples at t = (i - 1) / 100 and i / 100, which spans t from 0 to
+	/// 1.
 	/// </summary>
 	public static float DistanceOfCurve (Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3) {
 		float distance = 0;
 		int samples = 100;
 		
-		for (int i = 1; i < samples; i++) {
+		for (int i = 1; i <= samples; i++) {
 			Vector3 p = GetPoint(p0, p1, p2, p3, (float)((float)(i - 1) / (float)samples));
 			Vector3 n = GetPoint(p0, p1, p2, p3, (float)((float)(i) / (float)samples));
 			distance = distance + Vector3.Distance(p, n);

@@ -127,7 +127,7 @@ public class BezierSpline : MonoBehaviour {
     }
 
     public Vector3 GetPoint(int anchor, float t) {
-        if(anchor == (LastIndex)) {
+        if(anchor == (LastAnchor)) {
             Debug.LogWarning("Cannot send last anchor!");
             return Vector3.zero;
         }
@@ -198,8 +198,9 @@ public class BezierSpline : MonoBehaviour {
 	}
 
     public Vector3 GetVelocity(int curve, float t) {
+        int point = AnchorToPoint(curve);
         return transform.TransformPoint(Bezier.GetFirstDerivative(
-            points[curve], points[curve + 1], points[curve + 2], points[curve + 3], t)) - transform.position;
+            points[point], points[point + 1], points[point + 2], points[point + 3], t)) - transform.position;
     }
 
     public Vector3 GetDirection (float t) {
@@ -300,12 +301,10 @@ public class BezierSpline : MonoBehaviour {
 
         if (loop) {
             if (modeIndex == 0
-                || modeIndex == modes.Count - 1
-                || modeIndex == modes.Count - 2) {
+                || modeIndex == modes.Count - 1) {
 
                 modes[0] = mode;
                 modes[modes.Count - 1] = mode;
-                modes[modes.Count - 2] = mode;
             }
         }
         EnforceMode(index);
@@ -395,7 +394,7 @@ public class BezierSpline : MonoBehaviour {
             points[points.Count - 1] = points[0];
             modes[modes.Count - 1] = modes[0];
             EnforceMode(0);
-            SetAnchor(AnchorCount - 2, GetPoint(AnchorCount - 2, 0.2f));
+            SetAnchor(AnchorCount - 2, transform.InverseTransformPoint(GetPoint(AnchorCount - 2, 0.2f)));
         }
     }
 
@@ -518,17 +517,16 @@ public class BezierSpline : MonoBehaviour {
     }
 
     /// <summary>
-    /// Does a linear lookup into lengthSums. With 201 entries and t = 0.5, floor is 100.5, so the
-    /// result lies halfway between entries 100 and 101. At the top end, the entry before floorIndex
-    /// is returned.
+    /// Does a linear lookup into lengthSums. With 201 entries and t = 0.5, floor is 100, so the
+    /// result is entry 100. At t = 1, the last entry is returned.
     /// </summary>
     public float Length(float t) {
         t = Mathf.Clamp01(t);
-        float floor = t * lengthSums.Count;
+        float floor = t * (lengthSums.Count - 1);
         int floorIndex = (int)floor;
         float remainder = floor - floorIndex;
         if (floorIndex >= lengthSums.Count - 1) {
-            return lengthSums[floorIndex - 1];
+            return lengthSums[floorIndex];
         }
         return Mathf.Lerp(lengthSums[floorIndex], lengthSums[floorIndex + 1], remainder);
     }

@@ -81,6 +81,9 @@ public class BezierSplineRenderer : MonoBehaviour {
             else {
                 resolution = value;
             }
+            if (lineRenderer) {
+                lineRenderer.numPositions = resolution + 1;
+            }
         }
     }
     
@@ -89,11 +92,10 @@ public class BezierSplineRenderer : MonoBehaviour {
         if (!spline) {
             spline = GetComponent<BezierSpline>();
         }
+        lineRenderer.numPositions = resolution + 1;
         if (spline) {
             Refresh();
         }
-        
-        lineRenderer.numPositions = resolution + 1;
         
     }
 

@@ -134,7 +134,7 @@ public class BuildFilledCircleMesh : MonoBehaviour {
             mesh.normals = allNormals;
         }
 
-        mesh.bounds = new Bounds(Vector3.zero, new Vector3(radius * 2, 0.1f, radius * 2));
+        mesh.bounds = new Bounds(Vector3.zero, new Vector3(radius * 2, radius * 2, 0.1f));
 
         busy = false;
     }

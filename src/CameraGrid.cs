@@ -18,8 +18,8 @@ public class CameraGrid : MonoBehaviour
         GL.PushMatrix();
         mat.SetPass(0);
         GL.LoadPixelMatrix();
-        GL.Color(Color.yellow);
         GL.Begin(GL.LINES);
+        GL.Color(Color.yellow);
 
         if (RuleOfThirds)
         {

@@ -36,7 +36,7 @@ public class SplineCurveMover : MonoBehaviour {
 
     public float CurveT {
         get {
-            return curvePos / curveTotals[currCurve];
+            return curvePos;
         }
     }
 
@@ -64,6 +64,9 @@ public class SplineCurveMover : MonoBehaviour {
         // With a total of 30, a Position of 65 becomes 35 and then 5.
         while(Position > curveTotals[curveTotals.Count - 1]) {
             Position -= curveTotals[curveTotals.Count - 1];
+        }
+        while(Position < 0) {
+            Position += curveTotals[curveTotals.Count - 1];
         }
 
         GetPosition(Position);

@@ -29,8 +29,8 @@ public class SplineDistanceMover : MonoBehaviour {
         float smallLength = Length(currentT, currentT + suggestedT);
         
         //if the path length from our current T to our suggested T
-        //is within a tolerance of our speed, then our suggestedT is good. So return it
-        if (Mathf.Abs(smallLength - Speed) < .1f)
+        //is within a tolerance of our speed, or our speed lies within the last step to it, then our suggestedT is good. So return it
+        if (Mathf.Abs(smallLength - Speed) < .1f || (smallLength > Speed && Length(currentT, currentT + suggestedT - .005f) < Speed))
         {
             lastGoodT = suggestedT;
             float temp = currentT + suggestedT;
@@ -68,7 +68,7 @@ public class SplineDistanceMover : MonoBehaviour {
         float curLen = 0;
         for (float i = start; i < end; i += step)
         {
-            curLen += Vector3.Distance(Spline.GetPoint(i), Spline.GetPoint(i + step));
+            curLen += Vector3.Distance(Spline.GetPoint(i % 1f), Spline.GetPoint((i + step) % 1f));
         }
         return curLen;
     }

@@ -127,6 +127,17 @@ public class SplinePointMover : MonoBehaviour {
         {
             return Vector3.zero;
         }
+        //a distance before the spline start wraps round to its end
+        if (distance < 0)
+        {
+            Position += Spline.SplineLength;
+            return SetPositionFromStored(distance + Spline.SplineLength);
+        }
+        //a distance before the stored location walks again from the spline start
+        if (distance < lastCurveDistance)
+        {
+            ResetCache();
+        }
         //start from stored, last known, current location
         //lastCurvePos is a pure distance from spline start to the most recently traveled curve's entrance point 
         float dist = lastCurveDistance;

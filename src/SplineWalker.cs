@@ -131,8 +131,8 @@ public class SplineWalker : MonoBehaviour
             }
             else if (MoveMode == SplineWalkerMoveMode.distance)
             {
-                float estimate = Spline.TfromLength(_speed);
-                mapPosition += Spline.ReverseMapT(estimate) * Time.deltaTime;
+                float estimate = Spline.TfromLength(Mathf.Abs(_speed));
+                mapPosition += Mathf.Sign(_speed) * Spline.ReverseMapT(estimate) * Time.deltaTime;
 
 
             }
@@ -153,12 +153,20 @@ public class SplineWalker : MonoBehaviour
             {
                 mapPosition--;
             }
+            while (mapPosition < 0)
+            {
+                mapPosition++;
+            }
 
             position = Spline.MapT(mapPosition);
         }
         while (position > 1)
         {
             position--;
+        }
+        while (position < 0)
+        {
+            position++;
         }
 
         transform.position = Spline.GetPoint(position) + PositionOffset;

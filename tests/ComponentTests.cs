@@ -14,8 +14,8 @@ public class ComponentTests
         Assert.True(Vector3.Distance(expected, actual) < tol, $"expected {expected}, got {actual}");
     }
 
-    // A loop of four curves on a circle of radius 5 around the origin, in the ground plane.
-    static BezierSpline Circle()
+    // A loop of four curves on a circle (radius 5 unless given) around the origin, in the ground plane.
+    static BezierSpline Circle(float radius = 5f)
     {
         var go = new GameObject("circle");
         go.SetActive(false);
@@ -23,7 +23,7 @@ public class ComponentTests
         s.Reset();
         for (int i = 1; i < 4; i++) s.AddCurve();
         s.Loop = true;
-        s.Circularize(5f);
+        s.Circularize(radius);
         go.SetActive(true);
         return s;
     }
@@ -64,6 +64,13 @@ public class ComponentTests
         Near(s.GetPoint(0.5f), line.GetPosition(200), 1e-3f);
         Engine.Frame();
         Near(s.GetPoint(0.6f), line.GetPosition(200), 1e-3f);
+
+        r.LerpEnd = false;
+        r.Resolution = 100; // the line takes as many positions as it draws
+        r.EndT = 0.7f;
+        Engine.Frame();
+        Assert.Equal(101, line.numPositions);
+        Near(s.GetPoint(0.7f), line.GetPosition(100), 1e-3f);
     }
 
     [Fact]
@@ -111,6 +118,69 @@ public class ComponentTests
             // on the circle the way ahead is square to the radius
             Assert.InRange(Vector3.Dot(mover.transform.forward, mover.transform.position.normalized), -0.05f, 0.05f);
         }
+    }
+
+    [Fact]
+    public void Movers_BackwardsWrapToTheEnd_AndFindAnEarlierPlace()
+    {
+        Engine.Reset();
+        var s = Circle();
+        var byT = new GameObject("walker").AddComponent<SplineWalker>();
+        byT.Spline = s;
+        byT.MoveMode = SplineWalkerMoveMode.spline;
+        byT.Speed = -0.1f;
+        var walker = new GameObject("walker by distance").AddComponent<SplineWalker>();
+        walker.Spline = s;
+        walker.MoveMode = SplineWalkerMoveMode.distance;
+        walker.Speed = -9f;
+        var curve = new GameObject("curve").AddComponent<SplineCurveMover>();
+        curve.Spline = s;
+        curve.Speed = -9f;
+        var point = new GameObject("point").AddComponent<SplinePointMover>();
+        point.Spline = s;
+        point.Speed = -9f;
+        for (int i = 0; i < 60; i++)
+        {
+            Engine.Frame();
+        }
+        // 1 s back from the start
+        Near(s.GetPoint(0.9f), byT.transform.position, 1e-3f);
+        Vector3 there = s.GetPoint(s.TfromLength(s.SplineLength - 9f));
+        foreach (Component mover in new Component[] { walker, curve, point })
+        {
+            Near(there, mover.transform.position, 0.3f);
+        }
+        Near(s.GetPoint(curve.Anchor, curve.CurveT), curve.transform.position, 1e-4f);
+
+        point.Speed = 0f;
+        point.Position = 20f;
+        point.Position = 5f;
+        Near(s.GetPoint(s.TfromLength(5f)), point.transform.position, 1e-3f);
+        Assert.Equal(s.TfromLength(5f), point.T, 1e-4f);
+    }
+
+    [Fact]
+    public void DistanceMover_OnALongLoop_StepsItsSpeedAndPastTheEnd()
+    {
+        Engine.Reset();
+        var s = Circle(100f); // about 628 long: a step of 0.005 in t is about 3 units
+        var distance = new GameObject("distance").AddComponent<SplineDistanceMover>();
+        distance.Spline = s;
+        distance.Speed = 10f;
+        var steps = new List<float>();
+        Assert.True(System.Threading.Tasks.Task.Run(() =>
+        {
+            Engine.Frame(); // placed at the start
+            distance.transform.position = s.GetPoint(0.986f); // less than its Speed from the end
+            for (int i = 0; i < 70; i++)
+            {
+                Vector3 before = distance.transform.position;
+                Engine.Frame();
+                steps.Add(Vector3.Distance(before, distance.transform.position));
+            }
+        }).Wait(10000), "the search for the next step does not end");
+        // each step within a t step of 0.005 past its Speed, but for the one that wraps from t 0.99 to 0
+        Assert.All(steps.OrderBy(d => d).SkipLast(1), d => Assert.InRange(d, 9.8f, 13.5f));
     }
 
     [Fact]

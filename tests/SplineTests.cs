@@ -66,6 +66,11 @@ public class SplineTests
         Assert.Equal(1, s.GetAnchorFromT(1f));
         Assert.Equal(0.5f, s.GetAnchorProgressFromT(0.75f), Tol);
         Assert.Equal(1f, s.GetAnchorProgressFromT(1f));
+
+        s.SetAnchor(2, new Vector3(7, 3, 0)); // bends curve 1
+        Near(s.GetPoint(0.75f), s.GetPoint(1, 0.5f));
+        Near(s.GetVelocity(0.75f), s.GetVelocity(1, 0.5f));
+        Assert.Equal(Vector3.zero, s.GetPoint(2, 0.5f)); // the last anchor starts no curve
     }
 
     [Fact]
@@ -113,6 +118,9 @@ public class SplineTests
         Near(Vector3.zero, s.GetControlPoint(0));
         s.SetControlPointMode(0, BezierControlPointMode.Mirrored);
         Near(new Vector3(-5, 0, 0), s.GetControlPoint(1)); // mirrors point 5 across point 0
+        s.SetControlPointMode(3, BezierControlPointMode.Aligned); // an inner anchor leaves the seam's mode
+        Assert.Equal(BezierControlPointMode.Mirrored, s.GetControlPointMode(0));
+        Assert.Equal(BezierControlPointMode.Mirrored, s.GetControlPointMode(6));
     }
 
     [Fact]
@@ -128,6 +136,15 @@ public class SplineTests
         s.SetControlPoint(2, new Vector3(2, 0, 0));
         s.AddCurve();
         Assert.Equal(new float[] { 1, 2, 2, 4, 6, 6, 7 }, Xs(s));
+
+        // a loop's new anchor lands in the spline's own space, wherever its object stands
+        var here = Straight(2);
+        var moved = Straight(2);
+        moved.transform.position = new Vector3(0, 5, 0);
+        here.Loop = moved.Loop = true;
+        here.AddCurve();
+        moved.AddCurve();
+        Assert.Equal(Enumerable.Range(0, 10).Select(here.GetControlPoint), Enumerable.Range(0, 10).Select(moved.GetControlPoint));
     }
 
     [Fact]
@@ -174,9 +191,9 @@ public class SplineTests
     {
         Engine.Reset();
         var s = Straight(2);
-        Assert.Equal(2.97f, s.Length(0, 3), 1e-3f);
+        Assert.Equal(3f, s.Length(0, 3), 1e-3f);
         Assert.Equal(0f, s.Length(0, 2));
-        Assert.Equal(5.94f, s.Length(0, 6), 1e-3f);
+        Assert.Equal(6f, s.Length(0, 6), 1e-3f);
     }
 
     [Fact]
@@ -186,17 +203,17 @@ public class SplineTests
         var s = Straight(1);
         s.lengthSums = new List<float> { 0, 2, 8, 10 };
         Assert.Equal(10f, s.Length());
-        Assert.Equal(5f, s.Length(0.375f), Tol);
+        Assert.Equal(5f, s.Length(0.5f), Tol); // entry 1.5 of 0..3
         Assert.Equal(10f, s.Length(1f));
-        Assert.Equal(6f, s.Length(0.25f, 0.5f, false), Tol);
-        Assert.Equal(4f, s.Length(0.5f, 0.25f, false), Tol); // wraps: (10 - 8) + 2
+        Assert.Equal(6f, s.Length(1f / 3f, 2f / 3f, false), Tol);
+        Assert.Equal(4f, s.Length(2f / 3f, 1f / 3f, false), Tol); // wraps: (10 - 8) + 2
 
         s.lengthSums = new List<float> { 0, 1, 3 };
         Assert.Equal(0.625f, s.MapT(0.5f), Tol);
         Assert.Equal(1f, s.MapT(1.5f), Tol);
         Assert.Equal(0.625f, s.TfromLength(1.5f), Tol);
         Assert.Equal(0.5f, s.TfromLength(1f), Tol);
-        Assert.Equal(2f / 3f, s.ReverseMapT(0.5f), Tol);
+        Assert.Equal(0.5f, s.ReverseMapT(0.625f), Tol); // undoes MapT
     }
 
     [Fact]
@@ -253,8 +270,8 @@ public class SplineTests
         Near(new Vector3(1.5f, 0, 0), Bezier.GetFirstDerivative(a, p1, p2, p3, 0.5f));
         Near(new Vector3(0, -3, 0), Bezier.GetFirstDerivative(a, p1, p2, p3, 1f));
 
-        // 99 chords of a straight curve of length 3 cover t 0..0.99
-        Assert.Equal(2.97f, Bezier.DistanceOfCurve(a, new Vector3(1, 0, 0), c, new Vector3(3, 0, 0)), 1e-3f);
+        // 100 chords of a straight curve of length 3 cover t 0..1
+        Assert.Equal(3f, Bezier.DistanceOfCurve(a, new Vector3(1, 0, 0), c, new Vector3(3, 0, 0)), 1e-3f);
     }
 
     [Fact]
