@@ -154,6 +154,8 @@ public class Car : MonoBehaviour {
     Vector3 crashDir;
 
     public IEnumerator HideCoroutine;
+    public IEnumerator SpinCoroutine;
+    public IEnumerator CorrectSpinCoroutine;
 
     [Header("Game Flow")]
     public float SpeedBeforePause;
@@ -472,7 +474,7 @@ public class Car : MonoBehaviour {
                                 lightRainSpray.Play();
                             }
 
-                            if (hasSpun) StartCoroutine(CorrectSpin());
+                            if (hasSpun) StartCoroutine(CorrectSpinCoroutine = CorrectSpin());
 
                             SmokeSpurt.Play();
 
@@ -715,7 +717,7 @@ public class Car : MonoBehaviour {
                     SetSplineAnchor(NextControlIndex, Vector3.Lerp(DrivePath.GetAnchor(NextControlIndex), nextControlPos, 0.1f));
 
                     if (!hasSpun && !prevIsBrakingHard && isBrakingHard) smoke.Play();
-                    if (!prevHasSpun && hasSpun) StartCoroutine(Spin());
+                    if (!prevHasSpun && hasSpun) StartCoroutine(SpinCoroutine = Spin());
                     if (prevHasSpun && !hasSpun)
                     {
                         transform.rotation = Quaternion.Lerp(transform.rotation, Quaternion.LookRotation(DrivePath.GetDirection(walker.T)), 1);
@@ -1345,7 +1347,7 @@ public class Car : MonoBehaviour {
                 {
                     StartBrakingHard();
 
-                    StartCoroutine(Spin());
+                    StartCoroutine(SpinCoroutine = Spin());
 
                     RaceControl.I.NumSpins++;
                 }
@@ -1580,7 +1582,7 @@ public class Car : MonoBehaviour {
         float timer = 0f;
         Vector3 prevPos = transform.position;
 
-        StartCoroutine(Spin());
+        StartCoroutine(SpinCoroutine = Spin());
 
         while (timer < BaseCar.I.CrashCurve.keys[BaseCar.I.CrashCurve.keys.Length - 1].time)
         {
@@ -1676,7 +1678,7 @@ public class Car : MonoBehaviour {
                     if (Gear == 0)
                     {
                         StartBrakingHard();
-                        StartCoroutine(Spin());
+                        StartCoroutine(SpinCoroutine = Spin());
                     }
                     else
                     {
@@ -1723,7 +1725,7 @@ public class Car : MonoBehaviour {
             if (Gear == 0)
             {
                 StartBrakingHard();
-                StartCoroutine(Spin());
+                StartCoroutine(SpinCoroutine = Spin());
             }
             else
             {
@@ -2010,7 +2012,7 @@ public class Car : MonoBehaviour {
         packetDelay = 0;
         walker.PacketDelay = packetDelay;
 
-        if (isInitialized)
+        if (gear1Start)
         {
             gear1Start.Position = 0;
             gear1End.Position = 0;
@@ -2027,8 +2029,8 @@ public class Car : MonoBehaviour {
             Destroy(gear3End.gameObject);
         }
 
-        StopCoroutine(Spin());
-        StopCoroutine(CorrectSpin());
+        if (SpinCoroutine != null) StopCoroutine(SpinCoroutine);
+        if (CorrectSpinCoroutine != null) StopCoroutine(CorrectSpinCoroutine);
 
         if (hasSpun || HasCrashed)
         {
@@ -2038,7 +2040,7 @@ public class Car : MonoBehaviour {
         }
 
         walker.LookForward = true;
-        StopCoroutine(CarDisappear());
+        if (HideCoroutine != null) StopCoroutine(HideCoroutine);
 
         isInitialized = false;
     }

@@ -111,7 +111,7 @@ public class MenuLocal : MonoBehaviour
     {
         var track = BaseInfo.I.CurrentTrackInfo();
 
-        MenuMain.I.TrackName.GetComponent<Text>().text = track.GrandPrixName + "-" + track.Name;
+        MenuMain.I.TrackName.GetComponent<Text>().text = track.GrandPrixName + " · " + track.Name;
     }
 
     public void ShowDriverNames()

@@ -406,7 +406,7 @@ public class RaceControl : MonoBehaviour
             IsPractice = true;
             TitleCard.text = "PRACTICE";
             LapCounter.enabled = false;
-            NumLaps += 10;
+            NumLaps = BaseInfo.I.NumLaps + 10;
         }
         else
         {
@@ -1016,8 +1016,8 @@ public class RaceControl : MonoBehaviour
             car.toGearSplineRenderer.IsHidden = false;
             car.HideGearMarkers();
             car.CarModel.SetActive(true);
-            StopCoroutine(car.Spin());
-            StopCoroutine(car.CorrectSpin());
+            if (car.SpinCoroutine != null) car.StopCoroutine(car.SpinCoroutine);
+            if (car.CorrectSpinCoroutine != null) car.StopCoroutine(car.CorrectSpinCoroutine);
             car.sparks.Stop();
             car.smoke.Stop();
             car.CanSwitchGear = false;
@@ -1060,6 +1060,7 @@ public class RaceControl : MonoBehaviour
         SortRacerPositions();
         SetGrid();
         Unpause();
+        StopCoroutine(CountdownCoroutine);
         EventSystem.current.SetSelectedGameObject(null);
         if (!NetMain.I.IsOnline)
         {

@@ -26,6 +26,19 @@ public class RaceFlowTests
         return RaceControl.I.ListCars.First(c => c.ControllerIndex == controller);
     }
 
+    // p0 spins into corner 2 at frame 832 and pauses two frames later
+    const string SpinAndPause = "530 p0 GearUp\n650 p0 GearUp\n820 p0 GearUp\n834 p0 Pause\n836 p0 -UIVertical\n";
+
+    // the spin is over: for a while, each frame ends with the car facing along its line
+    static void FacesAlongItsLine(Game game, Car car)
+    {
+        for (int i = 0; i < 30; i++)
+        {
+            game.Wait(1);
+            Assert.True(Vector3.Dot(car.DrivePath.GetDirection(car.walker.T), car.transform.forward) > 0.9999f);
+        }
+    }
+
     static string Selected()
     {
         return EventSystem.current.currentSelectedGameObject.name;
@@ -107,6 +120,18 @@ public class RaceFlowTests
         game.Play("1380 p0 GearUp");
         game.Wait(20);
         Assert.True(CarOf(0).walker.Speed > 0f);
+
+        game = Play.Start();
+        game.Play(Play.TwoPlayersReady + SpinAndPause + "838 p0 UISubmit");
+        Assert.Equal(RaceState.start, RaceControl.I.State);
+        FacesAlongItsLine(game, CarOf(0));
+
+        // restarted during the countdown: one countdown goes on, and counts the track once
+        game = Play.Start();
+        game.Play(Play.TwoPlayersReady + "450 p0 Pause\n452 p0 -UIVertical\n454 p0 UISubmit");
+        game.Wait(300);
+        Assert.Equal(RaceState.racing, RaceControl.I.State);
+        Assert.True(SteamUserStats.GetStat("track_hippodrome", out int raced) && raced == 1);
     }
 
     [Fact]
@@ -125,6 +150,18 @@ public class RaceFlowTests
         Assert.Equal(new Vector3(0, 80, -60), RaceControl.I.MenuCamera.transform.position);
         Assert.Equal(new[] { 0, 1 }, MenuMain.I.ListPlayers.Where(p => p.Active).Select(p => p.rewiredIndex));
         Assert.DoesNotContain(MenuMain.I.ListPlayers, p => p.Ready);
+
+        // p0 crashed and was hidden: its gear markers go with the others'
+        game = Play.Start();
+        game.Play(ThreePlayersReady + "530 p1 GearUp\n650 p1 GearUp\n" + Presses(530, 800, "p0 GearUp") + "1150 p1 Pause\n1160 p1 -UIVertical\n1162 p1 -UIVertical\n1170 p1 UISubmit");
+        Assert.Equal(RaceState.initializing, RaceControl.I.State);
+        game.Wait(1);
+        Assert.DoesNotContain(Object.FindObjectsOfType<SplinePointMover>(), m => m.name.Contains("Gear_"));
+
+        game = Play.Start();
+        game.Play(Play.TwoPlayersReady + SpinAndPause + "838 p0 -UIVertical\n840 p0 UISubmit");
+        Assert.Equal(RaceState.initializing, RaceControl.I.State);
+        FacesAlongItsLine(game, Object.FindObjectsOfType<Car>().First(c => c.PlayerNumber == 1));
     }
 
     [Fact]
