@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -160,7 +161,7 @@ public class ComponentTests
     }
 
     [Fact]
-    public void DistanceMover_OnALongLoop_StepsItsSpeedAndPastTheEnd()
+    public async Task DistanceMover_OnALongLoop_StepsItsSpeedAndPastTheEnd()
     {
         Engine.Reset();
         var s = Circle(100f); // about 628 long: a step of 0.005 in t is about 3 units
@@ -168,7 +169,7 @@ public class ComponentTests
         distance.Spline = s;
         distance.Speed = 10f;
         var steps = new List<float>();
-        Assert.True(System.Threading.Tasks.Task.Run(() =>
+        Task frames = Task.Run(() =>
         {
             Engine.Frame(); // placed at the start
             distance.transform.position = s.GetPoint(0.986f); // less than its Speed from the end
@@ -178,7 +179,8 @@ public class ComponentTests
                 Engine.Frame();
                 steps.Add(Vector3.Distance(before, distance.transform.position));
             }
-        }).Wait(10000), "the search for the next step does not end");
+        });
+        Assert.Same(frames, await Task.WhenAny(frames, Task.Delay(10000))); // else the search for a step does not end
         // each step within a t step of 0.005 past its Speed, but for the one that wraps from t 0.99 to 0
         Assert.All(steps.OrderBy(d => d).SkipLast(1), d => Assert.InRange(d, 9.8f, 13.5f));
     }
