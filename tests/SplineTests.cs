@@ -194,6 +194,8 @@ public class SplineTests
         Assert.Equal(3f, s.Length(0, 3), 1e-3f);
         Assert.Equal(0f, s.Length(0, 2));
         Assert.Equal(6f, s.Length(0, 6), 1e-3f);
+        Assert.Equal(3f, s.Length(3, 0), 1e-3f); // from anchor 1 on to the end
+        Assert.Equal(3f, s.Length(6, 3), 1e-3f); // from the end round to anchor 1
     }
 
     [Fact]
