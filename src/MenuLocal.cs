@@ -56,19 +56,19 @@ public class MenuLocal : MonoBehaviour
         }
         
         int i = 0;
-        foreach (var player in PlayerSlots)
+        foreach (var slot in PlayerSlots)
         {
-            player.DisplayCar.SetActive(true);
-            player.Arrows.gameObject.SetActive(false);
+            slot.DisplayCar.SetActive(true);
+            slot.Arrows.gameObject.SetActive(false);
 
             // Slot i takes its mesh from UnlitCars[i], so UnlitCars needs at least as many entries
             // as PlayerSlots, or this index throws.
-            player.DisplayCar.GetComponent<MeshFilter>().sharedMesh = MenuMain.I.UnlitCars[i].GetComponent<MeshFilter>().sharedMesh;
+            slot.DisplayCar.GetComponent<MeshFilter>().sharedMesh = MenuMain.I.UnlitCars[i].GetComponent<MeshFilter>().sharedMesh;
 
             // clear the name text
-            player.DriverTeamNames.text = string.Empty;
-            player.SteeringModeThumbstick.gameObject.SetActive(false);
-            player.SteeringModeArrows.gameObject.SetActive(false);
+            slot.DriverTeamNames.text = string.Empty;
+            slot.SteeringModeThumbstick.gameObject.SetActive(false);
+            slot.SteeringModeArrows.gameObject.SetActive(false);
             
             i++;
         }
@@ -116,19 +116,19 @@ public class MenuLocal : MonoBehaviour
 
     public void ShowDriverNames()
     {
-        foreach (var player in PlayerSlots)
+        foreach (var slot in PlayerSlots)
         {
             // Toggling the Text component only shows or hides the names; their contents, cleared
             // in Start, stay as they are.
-            player.DriverTeamNames.enabled = true;
+            slot.DriverTeamNames.enabled = true;
         }
     }
 
     public void HideDriverNames()
     {
-        foreach (var player in PlayerSlots)
+        foreach (var slot in PlayerSlots)
         {
-            player.DriverTeamNames.enabled = false;
+            slot.DriverTeamNames.enabled = false;
         }
     }
 

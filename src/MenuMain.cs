@@ -290,7 +290,7 @@ public class MenuMain : MonoBehaviour
                 {
                     if (!DriversJoining.activeSelf)
                     {
-                        if (r == 4)
+                        if (r == KeyboardIndex)
                         {
                             if (!isSystemShowingMenu)
                             {
@@ -347,7 +347,7 @@ public class MenuMain : MonoBehaviour
 
                 if (GetPlayerIndexFromController(r) == -1)
                 {
-                    if (r != 4)
+                    if (r != KeyboardIndex)
                     {
                         if (!DriversJoining.activeSelf)
                         {
@@ -613,7 +613,7 @@ public class MenuMain : MonoBehaviour
         {
             if (NumPlayers == 0)
             {
-                AddPlayer(4);
+                AddPlayer(KeyboardIndex);
                 LastPlayerMenuIndex = 0;
 
                 isSystemShowingMenu = false;
@@ -642,7 +642,7 @@ public class MenuMain : MonoBehaviour
         {
             if (NumPlayers == 0)
             {
-                AddPlayer(4);
+                AddPlayer(KeyboardIndex);
                 LastPlayerMenuIndex = 0;
 
                 isSystemShowingMenu = false;
@@ -1751,11 +1751,11 @@ public class MenuMain : MonoBehaviour
 
     }
 
-    public void RemoveNetPlayer(int index)
+    public void RemoveNetPlayer(int netIndex)
     {
         for (int i = 0; i < ListPlayers.Count; i++)
         {
-            if (ListPlayers[i].isNetwork && ListPlayers[i].NetIndex == index)
+            if (ListPlayers[i].isNetwork && ListPlayers[i].NetIndex == netIndex)
             {
                 DeactivateCar(i);
             }
@@ -1962,15 +1962,15 @@ public class MenuMain : MonoBehaviour
     {
         for (int i = 0; i < ListTeams.Count; i++)
         {
-            bool taken = true;
+            bool isFree = true;
             for (int j = 0; j < ListPlayers.Count; j++)
             {
                 if (ListPlayers[j].Team.Name == ListTeams[i].Name)
                 {
-                    taken = false;
+                    isFree = false;
                 }
             }
-            if (taken)
+            if (isFree)
             {
                 return ListTeams[i];
             }
@@ -1992,16 +1992,16 @@ public class MenuMain : MonoBehaviour
             index = -1;
         }
 
-        bool needToOffsetColor = true;
+        bool isFree = true;
         for (int i = 0; i < ListPlayers.Count; i++)
         {
             if (ListPlayers[i].Team.Name == ListTeams[index + 1].Name)
             {
-                needToOffsetColor = false;
+                isFree = false;
             }
         }
 
-        if (needToOffsetColor)
+        if (isFree)
         {
             return ListTeams[index + 1];
         }
@@ -2025,16 +2025,16 @@ public class MenuMain : MonoBehaviour
             index = ListTeams.Count;
         }
 
-        bool needToOffsetColor = true;
+        bool isFree = true;
         for (int i = 0; i < ListPlayers.Count; i++)
         {
             if (ListPlayers[i].Team.Name == ListTeams[index - 1].Name)
             {
-                needToOffsetColor = false;
+                isFree = false;
             }
         }
 
-        if (needToOffsetColor)
+        if (isFree)
         {
             return ListTeams[index - 1];
         }
