@@ -54,8 +54,8 @@ public static class Bezier {
 		int samples = 100;
 		
 		for (int i = 1; i <= samples; i++) {
-			Vector3 p = GetPoint(p0, p1, p2, p3, (float)((float)(i - 1) / (float)samples));
-			Vector3 n = GetPoint(p0, p1, p2, p3, (float)((float)(i) / (float)samples));
+			Vector3 p = GetPoint(p0, p1, p2, p3, (float)(i - 1) / (float)samples);
+			Vector3 n = GetPoint(p0, p1, p2, p3, (float)(i) / (float)samples);
 			distance = distance + Vector3.Distance(p, n);
 		}
 

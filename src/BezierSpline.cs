@@ -537,14 +537,14 @@ public class BezierSpline : MonoBehaviour {
     /// 4.
     /// </summary>
     public float Length(float startT, float endT, bool forceLongerDistance) {
-        float tS = Length(startT);
-        float tE = Length(endT);
+        float startLength = Length(startT);
+        float endLength = Length(endT);
         if(startT < endT || forceLongerDistance) {
-            return tE - tS;
+            return endLength - startLength;
         }
         else {
-            float d = Length() - tS;
-            return Mathf.Abs(tE + d);
+            float d = Length() - startLength;
+            return Mathf.Abs(endLength + d);
         }
     }
 
@@ -556,7 +556,7 @@ public class BezierSpline : MonoBehaviour {
         lengthSums.Add(0);
 
         for (int i = 0; i < Resolution; i++) {
-            float distance = Vector3.Distance(GetPoint((float)i / (float)Resolution), GetPoint((float)(i + 1) / (float)Resolution));
+            float distance = Vector3.Distance(GetPoint((float)i / Resolution), GetPoint((float)(i + 1) / Resolution));
             sum += distance;
             lengthSums.Add(sum);
         }
@@ -572,7 +572,7 @@ public class BezierSpline : MonoBehaviour {
         float sum = lengthSums[startIndex];
 
         for(int i = startIndex; i < endIndex; ++i) {
-            float distance = Vector3.Distance(GetPoint((float)i / (float)Resolution), GetPoint((float)(i + 1) / (float)Resolution));
+            float distance = Vector3.Distance(GetPoint((float)i / Resolution), GetPoint((float)(i + 1) / Resolution));
             sum += distance;
             lengthSums[i + 1] = sum;
         }
@@ -588,7 +588,7 @@ public class BezierSpline : MonoBehaviour {
         float targetArcLength = u * lengthSums[lengthSums.Count - 1];
         // Entry 0 is 0, so any non-negative target matches at least one entry. IndexOf returns the
         // first equal entry when sums repeat.
-        float trueClosestArcLength = (float)lengthSums.Where(x => x <= targetArcLength).Max();
+        float trueClosestArcLength = lengthSums.Where(x => x <= targetArcLength).Max();
         int closestArcLength = lengthSums.IndexOf(trueClosestArcLength);
 
         if (lengthSums[closestArcLength] == targetArcLength) {
@@ -614,7 +614,7 @@ public class BezierSpline : MonoBehaviour {
     /// </summary>
     public float TfromLength(float length) {
         float targetArcLength = length;
-        float trueClosestArcLength = (float)lengthSums.Where(x => x <= targetArcLength).Max();
+        float trueClosestArcLength = lengthSums.Where(x => x <= targetArcLength).Max();
         int closestArcLength = lengthSums.IndexOf(trueClosestArcLength);
         if (lengthSums[closestArcLength] == targetArcLength) {
             return (float)closestArcLength / (float)(lengthSums.Count - 1);

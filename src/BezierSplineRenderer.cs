@@ -123,7 +123,7 @@ public class BezierSplineRenderer : MonoBehaviour {
             for (int i = 0; i <= resolution; i++) {
                 // This equals start + i * (end - start) / resolution: a start of 0.2, an end of
                 // 0.6 and a resolution of 200 give 0.4 at i = 100.
-                float p = (float)i / (float)(resolution / (localEnd - localStart));
+                float p = (float)i / (resolution / (localEnd - localStart));
                 p += localStart;
                 lineRenderer.SetPosition(i, spline.GetPoint(p));
             }

@@ -1452,8 +1452,7 @@ public class Car : MonoBehaviour {
         }
         if (walker.Anchor == 0 && isBraking)
         {
-            float offset = brakingStartPos - (DrivePath.SplineLength);
-            brakingStartPos = offset;
+            brakingStartPos -= DrivePath.SplineLength;
             ResetGearCaches();
         }
     }
@@ -2126,7 +2125,7 @@ public class Car : MonoBehaviour {
         walker.Position = NetPosition;
         walker.Speed = packet.carSpeed;
 
-        packetDelay = Mathf.Max(0f, (float)(NetMain.I.tickCount - packet.timeStamp)) / 30f;
+        packetDelay = Mathf.Max(0f, (float)(NetMain.I.tickCount - packet.timeStamp)) / NetMain.ticksPerSecond;
 
         walker.PacketDelay = packetDelay;
 

@@ -167,9 +167,9 @@ public class RaceControl : MonoBehaviour
         }
 
         averageXPosCars = 0;
-        foreach (Car g in ListCars)
+        foreach (Car car in ListCars)
         {
-            averageXPosCars += Camera.main.WorldToScreenPoint(g.transform.position).x;
+            averageXPosCars += Camera.main.WorldToScreenPoint(car.transform.position).x;
         }
         averageXPosCars /= ListCars.Count;
         averageXPosCars /= Screen.width;
@@ -525,9 +525,7 @@ public class RaceControl : MonoBehaviour
 
     public void SortRacerPositions()
     {
-        var sortedq = ListCars.OrderBy(l => l.HasCrashed).ThenByDescending(l => l.LapsCompleted).ThenByDescending(l => l.walker.Position);
-
-        ListCars = sortedq.ToList();
+        ListCars = ListCars.OrderBy(l => l.HasCrashed).ThenByDescending(l => l.LapsCompleted).ThenByDescending(l => l.walker.Position).ToList();
         CurrentLap = ListCars[0].LapsCompleted + 1;
         UpdateLapCounter();
     }
@@ -659,8 +657,7 @@ public class RaceControl : MonoBehaviour
     private void DisplaySeasonPointsQuick()
     {
         //sort first
-        IOrderedEnumerable<PlayerSeason> playerList = BaseInfo.I.ListSeasonPlayers.OrderByDescending(x => x.PlayerPoints);
-        BaseInfo.I.ListSeasonPlayers = playerList.ToList();
+        BaseInfo.I.ListSeasonPlayers = BaseInfo.I.ListSeasonPlayers.OrderByDescending(x => x.PlayerPoints).ToList();
 
         for (int i = 0; i < ListCars.Count; i++)
         {
@@ -1100,9 +1097,9 @@ public class RaceControl : MonoBehaviour
 
     private void ShowPauseMenu(bool isRaceOver)
     {
-        foreach (Car g in ListCars)
+        foreach (Car car in ListCars)
         {
-            InputController.I.StopRumble(g.ControllerIndex, g.NetCar);
+            InputController.I.StopRumble(car.ControllerIndex, car.NetCar);
         }
 
         if (RaceOver)
