@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// The components (JOBS.md C2-C5) and the network layer's calls, each run by the stand-in's frame loop
+// The components and the network layer's calls, each run by the stand-in's frame loop
 // as Unity runs it: in the host's scenes where they sit there, on objects built here otherwise.
 public class ComponentTests
 {

@@ -287,7 +287,7 @@ public class RaceFlowTests
         Assert.False(CarOf(1).hornObject.activeSelf);
     }
 
-    // R19 and R20: a one-lap three-player race with a collision (about frame 757) and p0's crash
+    // Achievements and analytics: a one-lap three-player race with a collision (about frame 757) and p0's crash
     [Fact]
     public void RaceWithCollisionAndCrash_CountsStatsAndSendsAnalytics()
     {
